@@ -5,15 +5,6 @@ using UnityEngine;
 using Xunit;
 
 public class LevelDataTest {
-	class Receiver : MonoBehaviour {
-		public Level level;
-		public ArrayList list;
-		void LevelLoaded (Level loaded) { level = loaded; }
-		void GroupsReceived (ArrayList groups) { list = groups; }
-		void LevelsReceived (ArrayList levels) { list = levels; }
-		void LevelWeightsReceived (ArrayList weights) { list = weights; }
-	}
-
 	readonly Receiver receiver;
 
 	public LevelDataTest () {

@@ -34,7 +34,7 @@ namespace UnityEngine {
 
 		/// <summary>Clears the scene, prefabs, saved preferences, time, input and screen.</summary>
 		public static void Reset () {
-			foreach (GameObject g in objects) g.destroyed = true;
+			foreach (GameObject g in objects.Where(g => g.transform.parent == null).ToArray()) Kill(g);
 			objects.Clear(); coroutines.Clear(); doomed.Clear(); prefabs.Clear();
 			ScenesRequested.Clear(); UrlsOpened.Clear(); Screenshots.Clear(); Labels.Clear(); Errors.Clear();
 			levelToLoad = null;
@@ -49,6 +49,7 @@ namespace UnityEngine {
 
 		/// <summary>One frame of the player loop, deltaTime seconds of real time long.</summary>
 		public static void Frame (float deltaTime = 1 / 60f) {
+			KillDoomed();
 			Time.frameCount++;
 			Time.realtimeSinceStartup += deltaTime;
 			Time.deltaTime = deltaTime * Time.timeScale;
@@ -68,13 +69,18 @@ namespace UnityEngine {
 			Labels.Clear();
 			Each("OnGUI");
 			RunCoroutines(true);
-			foreach (KeyValuePair<Object, float> d in doomed.ToArray())
-				if (d.Value <= Time.time) { doomed.Remove(d); Kill(d.Key); }
+			KillDoomed();
 			if (levelToLoad != null) {
 				levelToLoad = null;
 				foreach (GameObject g in Live().Where(g => g.transform.parent == null && !g.keep).ToArray()) Kill(g);
 			}
 			Input.EndFrame();
+		}
+
+		// Destroys asked for between frames happen before the next frame starts its scripts.
+		static void KillDoomed () {
+			foreach (KeyValuePair<Object, float> d in doomed.ToArray())
+				if (d.Value <= Time.time) { doomed.Remove(d); Kill(d.Key); }
 		}
 
 		internal static IEnumerable<GameObject> Live () { return objects.Where(g => !g.destroyed && !g.asset).ToArray(); }
