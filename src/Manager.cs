@@ -263,10 +263,8 @@ public class Manager : MonoBehaviour
 
         if (balls.childCount > 0)
         {
-            // Random.Range(1, n) returns 1..n-1, so after subtracting one the index is 0..n-2 and
-            // the last child is never chosen. With a single child this gives Range(1,1), which
-            // returns 1, so index 0 is chosen.
-            selectedBall = balls.GetChild(Random.Range(1, balls.childCount) - 1);
+            // Random.Range(0, n) returns 0..n-1, so any child can be chosen.
+            selectedBall = balls.GetChild(Random.Range(0, balls.childCount));
         }
 
         if (selectedBall != null)
@@ -286,9 +284,8 @@ public class Manager : MonoBehaviour
 
         if (balls.childCount > 0)
         {
-            // This uses the same index range as SetNewCurrentBall: 0..n-2 for n children, and 0
-            // when there is one.
-            selectedBall = balls.GetChild(Random.Range(1, balls.childCount) - 1);
+            // This uses the same index range as SetNewCurrentBall: 0..n-1 for n children.
+            selectedBall = balls.GetChild(Random.Range(0, balls.childCount));
         }
 
         return selectedBall;
@@ -1202,10 +1199,10 @@ public class Manager : MonoBehaviour
         int random = lastObjective;
         while (random == lastObjective)
         {
-            // Random.Range with integer bounds excludes the upper bound, so the last entry of
-            // levelWeights is never picked. The loop repeats until the pick differs from
-            // lastObjective; if every reachable entry maps to the same objective, it never ends.
-            random = (int)levelWeights[Random.Range(0, levelWeights.Count - 1)] + 1;
+            // Random.Range with integer bounds excludes the upper bound, so Count reaches the last
+            // entry of levelWeights. The loop repeats until the pick differs from lastObjective; if
+            // every entry maps to the same objective, it never ends.
+            random = (int)levelWeights[Random.Range(0, levelWeights.Count)] + 1;
         }
 
         lastObjective = random;

@@ -74,4 +74,116 @@ public static class Scenes {
 			Engine.Prefab(car, "CARS/Car" + id);
 		}
 	}
+
+	static GameObject Prefab (string name, params Type[] components) {
+		return Engine.Prefab(new GameObject(name, components));
+	}
+
+	static TextMesh Text (Transform parent, string name) { return Child(parent, name, typeof(TextMesh)).GetComponent<TextMesh>(); }
+
+	/// <summary>The "Game" scene for a level, with Manager awake on it and the cars registered.</summary>
+	public static Manager Game (Level level) {
+		Cars();
+		Manager.currentLevel = level;
+		new GameObject("FakeLight").transform.rotation = Quaternion.Euler(50, 30, 0);
+		new GameObject("BallZero") { tag = "BallZero" }.transform.position = new Vector3(0, 2, -10);
+		Transform slots = new GameObject("Slots") { tag = "Slot" }.transform;
+		for (int i = 0; i < 4; i++) Child(slots, "Slot" + i).transform.position = new Vector3(i * 8 - 12, 0, -20);
+		GameObject area = new GameObject("ShootingArea") { tag = "ShootingArea" };
+		area.transform.position = new Vector3(0, 0, -5);
+		area.transform.localScale = new Vector3(6, 1, 6);
+		Transform goal = new GameObject("Target") { tag = "Target" }.transform;
+		goal.position = new Vector3(0, 8, -10);
+		for (int i = 1; i <= 3; i++) {
+			GameObject check = Child(goal, "Check" + i, typeof(SphereCollider), typeof(BasketChecker));
+			check.tag = "Basket";
+			check.GetComponent<BasketChecker>().order = i;
+		}
+		foreach (string name in new[] { "Balls", "Cars", "Skittles", "Pedesterians", "Shadows", "Skids" }) new GameObject(name);
+		GameObject ground = new GameObject("Ground", typeof(BoxCollider)) { layer = 8 };
+		ground.transform.position = new Vector3(0, -0.5f, -15);
+		ground.transform.localScale = new Vector3(90, 1, 70);
+		Child(new GameObject("Environment").transform, "Scene", typeof(Renderer)).renderer.materials =
+			Enumerable.Range(0, 20).Select(i => new Material((Shader)null)).ToArray();
+
+		GameObject gui = new GameObject("GUICam", typeof(Camera)) { tag = "GUICam" };
+		gui.camera.orthographic = true;
+		gui.transform.position = new Vector3(0, 100, 0);
+		Transform set = Child(Child(gui.transform, "PedalSet").transform, "ButtonSet").transform;
+		Transform arrows = Child(set, "Arrows").transform;
+		arrows.gameObject.SetActive(false);
+		Transform steer = Control(set, "Steer", "CSteer", new Vector3(-3, 0, 5)).transform;
+		steer.gameObject.SetActive(false);
+		Transform buttons = Child(set, "Buttons").transform;
+
+		GameObject cam = new GameObject("Main Camera", typeof(Camera), typeof(SmoothFollow), typeof(Game)) { tag = "MainCamera" };
+		Transform ui = new GameObject("UI").transform;
+		Transform popup = Child(ui, "Popup").transform;
+		foreach (string name in new[] { "Header", "LevelName", "Objective", "Label" }) Text(popup, name);
+		Child(popup, "Start");
+		Transform finish = Child(popup, "Finish").transform;
+		foreach (string name in new[] { "Duration", "Coins", "Message" }) Text(finish, name);
+		for (int i = 1; i <= 3; i++) Child(Child(finish, "StarGrey" + i).transform, "Star");
+		finish.gameObject.SetActive(false);
+		popup.gameObject.SetActive(false);
+		Child(ui, "Time");
+		Transform left = Child(ui, "Left").transform;
+		for (int i = 1; i <= 4; i++) {
+			Text(Child(left, i.ToString(), typeof(Renderer)).transform, "Score");
+			left.GetChild(i - 1).gameObject.SetActive(false);
+		}
+		Transform right = Child(ui, "Right").transform;
+		Text(Child(right, "Mine").transform, "Amount");
+		Text(Child(right, "Missile").transform, "Amount");
+		Transform objective = Child(ui, "Objective").transform;
+		Text(objective, "Text");
+		objective.gameObject.SetActive(false);
+
+		GameObject go = new GameObject("Manager", typeof(AudioSource));
+		go.SetActive(false);
+		Manager m = go.AddComponent<Manager>();
+		m.gasPedal = Control(set, "Gas", "CGas", new Vector3(2, -3, 5)).transform;
+		m.brakePedal = Control(set, "Brake", "CBrake", new Vector3(-2, -3, 5)).transform;
+		m.handBrake = Control(set, "HandBrake", "CHBrake", new Vector3(0, -3, 5)).transform;
+		m.steer = steer;
+		m.left = Control(Child(arrows, "LeftHolder").transform, "Left", "CLeft", new Vector3(-3, -1, 5), typeof(Animation)).animation;
+		m.right = Control(Child(arrows, "RightHolder").transform, "Right", "CRight", new Vector3(3, -1, 5), typeof(Animation)).animation;
+		m.shoot = Control(buttons, "Shoot", "CShoot", new Vector3(3, 1, 5), typeof(Animation)).animation;
+		m.mine = Control(buttons, "Mine", "CMine", new Vector3(3, 2, 5), typeof(Animation)).animation;
+		m.missile = Control(buttons, "Missile", "CMissile", new Vector3(3, 3, 5), typeof(Animation)).animation;
+		m.menuButtonTransform = Control(set, "Menu", "CMenu", new Vector3(-3, 3, 5), typeof(Renderer)).transform;
+		m.cameraButtonTransform = Control(set, "Camera", "CCamera", new Vector3(-2, 3, 5), typeof(Renderer)).transform;
+		m.golds = m.blops = m.fails = go.audio;
+		m.ballPrefab = Prefab("Ball", typeof(Rigidbody), typeof(SphereCollider), typeof(BallInfo));
+		m.ballPrefab.tag = "Ball";
+		m.minePrefab = Prefab("Mine", typeof(SphereCollider), typeof(Mine));
+		Child(m.minePrefab.transform, "Halo");
+		Child(m.minePrefab.transform, "Indicator", typeof(Renderer));
+		m.minePrefab.GetComponent<Mine>().explodeFab = Prefab("Blast");
+		m.skittlePrefab = Prefab("Skittle", typeof(BoxCollider), typeof(MeshCollider), typeof(AudioSource), typeof(ActivateIn));
+		m.skittlePrefab.tag = "Skittle";
+		m.skittlePrefab.GetComponent<ActivateIn>().halo = Child(m.skittlePrefab.transform, "Halo", typeof(Light)).GetComponent<Light>();
+		m.pedestrianPrefab = Prefab("Pedestrian", typeof(Animation), typeof(AudioSource), typeof(ActivateIn));
+		Child(m.pedestrianPrefab.transform, "Audience", typeof(Renderer));
+		Child(m.pedestrianPrefab.transform, "Body", typeof(BoxCollider)).tag = "Pedestrian";
+		m.pedestrianPrefab.GetComponent<ActivateIn>().halo = Child(m.pedestrianPrefab.transform, "Halo", typeof(Light)).GetComponent<Light>();
+		m.explosionPrefab = Prefab("Explosion");
+		m.missilePrefab = Prefab("Missile", typeof(Rigidbody), typeof(Missile));
+		Child(m.missilePrefab.transform, "Flame");
+		m.vacuumEffect = Prefab("Vacuum");
+		m.counterPrefab = Prefab("Counter", typeof(TextMesh), typeof(RaiseFadeText));
+		m.camFollowScript = cam.GetComponent<SmoothFollow>();
+		m.UI = ui;
+		m.buttons = buttons;
+		m.guiCam = gui.camera;
+		m.gameCam = cam.camera;
+		m.TreeShaders = new[] { new Shader(), new Shader() };
+		m.timeText = Text(ui, "Clock");
+		m.objTimeText = Text(ui, "ObjectiveClock");
+		m.totalScoreText = Text(ui, "TotalScore");
+		m.rain = new GameObject("Rain");
+		m.snow = new GameObject("Snow");
+		go.SetActive(true);
+		return m;
+	}
 }
