@@ -11,12 +11,7 @@ public class MatchTest {
 		Random.seed = 7;
 	}
 
-	Manager Start (string data, int group, int level) {
-		manager = Scenes.Game(Scenes.Load(data, group, level));
-		Engine.Frame();
-		Camera.main.SendMessage("Clicked", "start");
-		return manager;
-	}
+	void Start (string data, int group, int level) { manager = Scenes.Play(data, group, level); }
 
 	Transform Popup (string name) { return manager.UI.FindChild("Popup").FindChild(name); }
 	string Message { get { return Popup("Finish").FindChild("Message").GetComponent<TextMesh>().text; } }

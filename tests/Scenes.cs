@@ -39,6 +39,14 @@ public static class Scenes {
 		return receiver.level;
 	}
 
+	/// <summary>The "Game" scene for a level, started as the popup's start button does.</summary>
+	public static Manager Play (string data, int group, int level) {
+		Manager manager = Game(Load(data, group, level));
+		Engine.Frame();
+		Camera.main.SendMessage("Clicked", "start");
+		return manager;
+	}
+
 	/// <summary>A car prefab with the parts CarScript, Basket and Profile use, registered as CARS/Car1 to Car16.</summary>
 	public static void Cars () {
 		for (int id = 1; id <= 16; id++) {
