@@ -99,7 +99,7 @@ public static class Scenes {
 		for (int i = 0; i < 4; i++) Child(slots, "Slot" + i).transform.position = new Vector3(i * 8 - 12, 0, -20);
 		GameObject area = new GameObject("ShootingArea") { tag = "ShootingArea" };
 		area.transform.position = new Vector3(0, 0, -5);
-		area.transform.localScale = new Vector3(6, 1, 6);
+		area.transform.localScale = new Vector3(4, 1, 4);
 		Transform goal = new GameObject("Target") { tag = "Target" }.transform;
 		goal.position = new Vector3(0, 8, -10);
 		for (int i = 1; i <= 3; i++) {
