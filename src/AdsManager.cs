@@ -263,8 +263,8 @@ public class AdsManager
 					switch (action)
 					{
 					case AdAction.REUQEST:
-						// Both branches pick the portrait smart banner.
-						AdMob.createBanner(cur[0], cur[0], Screen.width>Screen.height?AdMobBanner.SmartBannerPortrait:AdMobBanner.SmartBannerPortrait, position==BannerPosition.BOTTOM?AdMobLocation.BottomCenter:AdMobLocation.TopLeft);
+						// A landscape screen gets the landscape smart banner, a portrait one the portrait banner.
+						AdMob.createBanner(cur[0], cur[0], Screen.width>Screen.height?AdMobBanner.SmartBannerLandscape:AdMobBanner.SmartBannerPortrait, position==BannerPosition.BOTTOM?AdMobLocation.BottomCenter:AdMobLocation.TopLeft);
 						break;
 					case AdAction.HIDE:
 						AdMob.destroyBanner();
