@@ -68,9 +68,7 @@ public class AdsTest : IDisposable {
 		// An arcade objective loaded past InterstitialDelay shows an interstitial, which pauses the match.
 		Engine.Reset();
 		int shown = AdMob.interstitialsShown;
-		Manager manager = Scenes.Game(Scenes.Load("Data/Arcade", 1, 1));
-		Engine.Frame();
-		Camera.main.SendMessage("Clicked", "start");
+		Manager manager = Scenes.Play("Data/Arcade", 1, 1);
 		Engine.Frames(150);
 		Assert.Equal(shown + 1, AdMob.interstitialsShown);
 		Assert.Equal("interstitial-unit", AdMob.interstitialUnit);
