@@ -60,7 +60,7 @@ public class LocateOnScreen : MonoBehaviour
 		float scrAspect = scr.x / scr.y;
 		float tAspect = obj.localScale.x/obj.localScale.y;
 		
-		Vector3 size = new Vector3(width, height, obj.localScale.z);
+		Vector3 size = new Vector3(scr.x * width, scr.y * height, obj.localScale.z);
 		// When both keep flags are set, a screen aspect of 1 or less fits by width and anything
 		// wider fits by height. Z is scaled by the same ratio as the fitted axis.
 		if (keepAspectByX && !keepAspectByY || ( keepAspectByX && keepAspectByY && scrAspect <= 1 )) { 
