@@ -6,6 +6,7 @@ public class GarageTest {
 
 	public GarageTest () {
 		Engine.Reset();
+		GoogleIAB.setProductsForTest();
 		Statics.soundfx = true;
 		Scenes.Cars();
 		scene = new GameObject("Scene").transform;
@@ -81,6 +82,20 @@ public class GarageTest {
 		Camera.main.SendMessage("Clicked", "select");
 		Engine.Frames(90);
 		Assert.Empty(Engine.ScenesRequested);
+	}
+
+	[Fact]
+	public void ACoinPackTheStoreSellsAddsItsCredits () {
+		GoogleIAB.setProductsForTest(new GoogleSkuInfo { productId = "coin100k", price = "$0.99" });
+		GoogleIAB.allowPurchaseForTest("coin100k");
+		Open(16);
+		Camera.main.SendMessage("Clicked", "buy");
+		Assert.Equal("$0.99", Text("CreditsPage/coin100k"));
+		Camera.main.SendMessage("Clicked", "coin100k");
+		Assert.Equal(111200, PlayerPrefs.GetInt("MyCredits"));
+		Assert.Equal("111,200", Text("Money"));
+		Assert.False(Shown("CreditsPage"));
+		Assert.Equal(new Vector2(0.5f, 0.5f), scene.FindChild("Buy").renderer.material.mainTextureOffset);
 	}
 
 	[Fact]

@@ -16,11 +16,10 @@ namespace UnityEngine {
 
 	public class Texture2D : Texture {
 		Color[] pixels;
-		internal byte[] image;
 		public Texture2D (int width, int height) { this.width = width; this.height = height; pixels = new Color[width * height]; }
 		public Texture2D (int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
-		// The image is kept as given; its pixels are not decoded.
-		public bool LoadImage (byte[] data) { image = data; return data != null && data.Length > 0; }
+		// The image's pixels are not decoded.
+		public bool LoadImage (byte[] data) { return data != null && data.Length > 0; }
 		public void Apply () { }
 		public Color GetPixelBilinear (float u, float v) {
 			int x = Mathf.Clamp((int)(Mathf.Repeat(u, 1) * width), 0, width - 1), y = Mathf.Clamp((int)(Mathf.Repeat(v, 1) * height), 0, height - 1);
@@ -41,9 +40,7 @@ namespace UnityEngine {
 			properties = new Dictionary<string, object>(source.properties);
 		}
 		public void SetColor (string property, Color value) { properties[property] = value; }
-		public Color GetColor (string property) { object v; return properties.TryGetValue(property, out v) ? (Color)v : Color.black; }
 		public void SetFloat (string property, float value) { properties[property] = value; }
-		public float GetFloat (string property) { object v; return properties.TryGetValue(property, out v) ? (float)v : 0; }
 	}
 
 	public class Renderer : Component {
@@ -53,7 +50,6 @@ namespace UnityEngine {
 		public Material[] materials = new Material[0];
 		internal bool wasVisible;
 		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
-		public Material sharedMaterial { get { return shared; } set { shared = value; } }
 		// Reading material gives this renderer its own copy, as the engine does.
 		public Material material {
 			get { if (shared.owner != this) shared = new Material(shared) { owner = this }; return shared; }
@@ -146,7 +142,6 @@ namespace UnityEngine {
 		readonly HashSet<string> triggers = new HashSet<string>();
 		public RuntimeAnimatorController runtimeAnimatorController;
 		public void SetTrigger (string name) { triggers.Add(name); }
-		public void ResetTrigger (string name) { triggers.Remove(name); }
 		public bool GetBool (string name) { return triggers.Contains(name); }
 	}
 

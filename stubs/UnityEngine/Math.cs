@@ -98,9 +98,6 @@ namespace UnityEngine {
 		}
 		public static Quaternion Inverse (Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
 		public static float Dot (Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
-		public static float Angle (Quaternion a, Quaternion b) {
-			return Mathf.Acos(Mathf.Min(1, Mathf.Abs(Dot(a, b)))) * 2 * Mathf.Rad2Deg;
-		}
 
 		public static Quaternion AngleAxis (float angle, Vector3 axis) {
 			axis = axis.normalized;
@@ -231,7 +228,6 @@ namespace UnityEngine {
 		public Color (float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 		public Color (float r, float g, float b) : this(r, g, b, 1) { }
 		public static Color white { get { return new Color(1, 1, 1); } }
-		public static Color black { get { return new Color(0, 0, 0); } }
 		public static Color red { get { return new Color(1, 0, 0); } }
 		public static Color green { get { return new Color(0, 1, 0); } }
 		public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f); } }
@@ -258,7 +254,6 @@ namespace UnityEngine {
 	public struct Bounds {
 		public Vector3 center, size;
 		public Bounds (Vector3 center, Vector3 size) { this.center = center; this.size = size; }
-		public Vector3 extents { get { return size / 2; } }
 	}
 
 	public static class Random {
