@@ -124,9 +124,25 @@ public class MatchTest {
 		Assert.Equal(0, Player(0).score);
 		Assert.Empty(Engine.ScenesRequested);
 
+		// Picks by weight reach every objective, the last entry too.
+		var picked = new System.Collections.Generic.HashSet<int> { first.levelNo, Manager.currentLevel.levelNo };
+		for (int i = 0; i < 12; i++) {
+			Player(0).score = Player(0).drops = Player(0).hits = 2;
+			manager.CheckTargetCompletion();
+			Engine.Frames(130);
+			picked.Add(Manager.currentLevel.levelNo);
+		}
+		Assert.Equal(4, picked.Count);
+
 		Engine.Frames(200, 1);
 		Assert.True(manager.gameOver);
 		Assert.Equal("Level Succeeded", Message);
+	}
+
+	[Fact]
+	public void BallPicksReachEveryBall () {
+		Start("Data/Story", 1, 3);
+		Assert.Equal(2, Enumerable.Range(0, 20).Select(i => manager.GetRandomBall()).Distinct().Count());
 	}
 
 	[Fact]
