@@ -55,7 +55,7 @@ namespace UnityEngine {
 			Time.deltaTime = deltaTime * Time.timeScale;
 			Time.time += Time.deltaTime;
 			foreach (MonoBehaviour b in Behaviours())
-				if (!b.started && Runs(b)) { b.started = true; Call(b, "Start", null, false); }
+				if (!b.started && Runs(b)) { b.started = true; Call(b, "Start", null); }
 			Each("FixedUpdate");
 			Each("Update");
 			RunCoroutines(false);
@@ -87,7 +87,7 @@ namespace UnityEngine {
 		static MonoBehaviour[] Behaviours () { return Live().SelectMany(g => g.components.OfType<MonoBehaviour>()).ToArray(); }
 		static bool Runs (MonoBehaviour b) { return !b.destroyed && b.enabled && b.gameObject.activeInHierarchy; }
 		static void Each (string message) {
-			foreach (MonoBehaviour b in Behaviours()) if (b.started && Runs(b)) Call(b, message, null, false);
+			foreach (MonoBehaviour b in Behaviours()) if (b.started && Runs(b)) Call(b, message, null);
 		}
 
 		internal static void LogError (string message) {
@@ -96,7 +96,7 @@ namespace UnityEngine {
 		}
 
 		/// <summary>Calls a script's method by name, private ones included; false when it has none.</summary>
-		internal static bool Call (MonoBehaviour b, string name, object value, bool message) {
+		internal static bool Call (MonoBehaviour b, string name, object value) {
 			string key = b.GetType().FullName + "." + name;
 			MethodInfo[] found;
 			if (!methods.TryGetValue(key, out found)) {
@@ -109,7 +109,7 @@ namespace UnityEngine {
 			MethodInfo withValue = found.FirstOrDefault(m => m.GetParameters().Length == 1
 				&& (value == null ? !m.GetParameters()[0].ParameterType.IsValueType : m.GetParameters()[0].ParameterType.IsInstanceOfType(value)));
 			MethodInfo plain = found.FirstOrDefault(m => m.GetParameters().Length == 0);
-			MethodInfo method = value != null ? withValue ?? plain : plain ?? (message ? withValue : null);
+			MethodInfo method = value != null ? withValue ?? plain : plain ?? withValue;
 			if (method == null) return false;
 			try {
 				object result = method.Invoke(b, method.GetParameters().Length == 1 ? new[] { value } : null);
@@ -121,15 +121,15 @@ namespace UnityEngine {
 		}
 
 		/// <summary>Runs Awake, OnEnable and OnDisable for what an activation change under go started or stopped.</summary>
-		internal static void Refresh (GameObject go, Component added = null) {
+		internal static void Refresh (GameObject go) {
 			if (go.destroyed) return;
 			foreach (GameObject g in go.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).ToArray())
 				foreach (MonoBehaviour b in g.components.OfType<MonoBehaviour>().ToArray()) {
 					if (b.destroyed) continue;
-					if (!b.awoken && g.activeInHierarchy) { b.awoken = true; Call(b, "Awake", null, false); }
+					if (!b.awoken && g.activeInHierarchy) { b.awoken = true; Call(b, "Awake", null); }
 					bool on = Runs(b);
-					if (on && !b.onEnabled) { b.onEnabled = true; Call(b, "OnEnable", null, false); }
-					if (!on && b.onEnabled) { b.onEnabled = false; Call(b, "OnDisable", null, false); }
+					if (on && !b.onEnabled) { b.onEnabled = true; Call(b, "OnEnable", null); }
+					if (!on && b.onEnabled) { b.onEnabled = false; Call(b, "OnDisable", null); }
 					if (!g.activeInHierarchy) foreach (Coroutine c in coroutines.Where(c => c.owner == b)) c.done = true;
 				}
 		}
@@ -149,8 +149,8 @@ namespace UnityEngine {
 				return;
 			} else if (c != null) {
 				MonoBehaviour b = c as MonoBehaviour;
-				if (b != null && b.onEnabled) { b.onEnabled = false; Call(b, "OnDisable", null, false); }
-				if (b != null && b.awoken) Call(b, "OnDestroy", null, false);
+				if (b != null && b.onEnabled) { b.onEnabled = false; Call(b, "OnDisable", null); }
+				if (b != null && b.awoken) Call(b, "OnDestroy", null);
 				c.gameObject.components.Remove(c);
 			}
 			o.destroyed = true;

@@ -86,7 +86,7 @@ namespace UnityEngine {
 			Component c = (Component)Activator.CreateInstance(type);
 			c.gameObject = this;
 			components.Add(c);
-			Engine.Refresh(this, c);
+			Engine.Refresh(this);
 			return c;
 		}
 		public T GetComponent<T> () where T : class { return components.OfType<T>().FirstOrDefault(); }
@@ -116,7 +116,7 @@ namespace UnityEngine {
 			bool received = false;
 			if (activeInHierarchy)
 				foreach (MonoBehaviour b in components.OfType<MonoBehaviour>().ToArray())
-					received |= Engine.Call(b, method, value, true);
+					received |= Engine.Call(b, method, value);
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Engine.LogError("SendMessage " + method + " has no receiver on " + name);
 		}
