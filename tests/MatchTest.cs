@@ -19,20 +19,15 @@ public class MatchTest {
 
 	void CatchAndScore (Transform car) {
 		Transform ball = GameObject.Find("Balls").transform.GetChild(0);
-		car.FindChild("Basket").SendMessage("OnTriggerEnter", ball.collider);
-		Engine.Frame();
+		Scenes.Catch(car);
 		Assert.True(car.GetComponent<CarScript>().hasBall);
 		Assert.False(ball);
 		Application.platform = RuntimePlatform.WindowsEditor;
-		Input.SetKey(KeyCode.LeftControl, true);
-		Engine.Frame();
+		Scenes.Press(KeyCode.LeftControl);
 		Assert.True(car.GetComponent<CarScript>().hasBall);
-		Input.SetKey(KeyCode.LeftControl, false);
 		Engine.Frames(200);
 		Assert.True(manager.buttons.FindChild("Shoot").gameObject.activeSelf);
-		Input.SetKey(KeyCode.LeftControl, true);
-		Engine.Frame();
-		Input.SetKey(KeyCode.LeftControl, false);
+		Scenes.Press(KeyCode.LeftControl);
 		Assert.False(car.GetComponent<CarScript>().hasBall);
 		BallInfo thrown = Object.FindObjectsOfType<BallInfo>().Single(b => b.shooter);
 		Transform goal = GameObject.FindGameObjectWithTag("Target").transform;
@@ -162,9 +157,7 @@ public class MatchTest {
 
 		Application.platform = RuntimePlatform.WindowsEditor;
 		foreach (int mode in new[] { 1, 2, 0 }) {
-			Input.SetKey(KeyCode.C, true);
-			Engine.Frame();
-			Input.SetKey(KeyCode.C, false);
+			Scenes.Press(KeyCode.C);
 			Assert.Equal(mode, PlayerPrefs.GetInt("CameraMode"));
 		}
 

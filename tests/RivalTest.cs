@@ -26,8 +26,8 @@ public class RivalTest {
 
 		hero.position = new Vector3(20, 0, -20);
 		Engine.Frames(60);
-		rival.FindChild("Basket").SendMessage("OnTriggerEnter", GameObject.Find("Balls").transform.GetChild(0).collider);
-		Engine.Frames(2);
+		Scenes.Catch(rival);
+		Engine.Frame();
 		Assert.True(car.hasBall);
 		Assert.Equal(1, car.throttle);
 		Assert.True(car.horizontal < 0);

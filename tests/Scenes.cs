@@ -39,6 +39,19 @@ public static class Scenes {
 		return receiver.level;
 	}
 
+	/// <summary>A key held for one frame.</summary>
+	public static void Press (KeyCode key) {
+		Input.SetKey(key, true);
+		Engine.Frame();
+		Input.SetKey(key, false);
+	}
+
+	/// <summary>The first ball entering a car's basket trigger, then a frame.</summary>
+	public static void Catch (Transform car) {
+		car.FindChild("Basket").SendMessage("OnTriggerEnter", GameObject.Find("Balls").transform.GetChild(0).collider);
+		Engine.Frame();
+	}
+
 	/// <summary>The "Game" scene for a level, started as the popup's start button does.</summary>
 	public static Manager Play (string data, int group, int level) {
 		Manager manager = Game(Load(data, group, level));

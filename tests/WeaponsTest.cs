@@ -11,17 +11,6 @@ public class WeaponsTest {
 		Application.platform = RuntimePlatform.WindowsEditor;
 	}
 
-	static void Press (KeyCode key) {
-		Input.SetKey(key, true);
-		Engine.Frame();
-		Input.SetKey(key, false);
-	}
-
-	void Catch (Transform car) {
-		car.FindChild("Basket").SendMessage("OnTriggerEnter", GameObject.Find("Balls").transform.GetChild(0).collider);
-		Engine.Frame();
-	}
-
 	[Fact]
 	public void MinesAndMissilesMakeHoldersDropTheBall () {
 		manager = Scenes.Play("Data/Story", 1, 3);
@@ -29,21 +18,21 @@ public class WeaponsTest {
 		Inventory inventory = hero.GetComponent<Inventory>();
 		Engine.Frames(70);
 
-		Press(KeyCode.LeftShift);
+		Scenes.Press(KeyCode.LeftShift);
 		Mine mine = Object.FindObjectOfType<Mine>();
 		Assert.Equal(hero.position.x, mine.transform.position.x, 3);
 		Assert.Equal(1, inventory.mines);
 		hero.position += Vector3.up * 5;
-		Press(KeyCode.LeftShift);
+		Scenes.Press(KeyCode.LeftShift);
 		Assert.Equal(1, inventory.mines);
 		hero.position -= Vector3.up * 5;
-		Press(KeyCode.LeftShift);
-		Press(KeyCode.LeftShift);
+		Scenes.Press(KeyCode.LeftShift);
+		Scenes.Press(KeyCode.LeftShift);
 		Assert.Equal(0, inventory.mines);
 		Assert.Equal(2, Object.FindObjectsOfType<Mine>().Length);
 
 		rival.position = mine.transform.position + Vector3.right * 4;
-		Catch(rival);
+		Scenes.Catch(rival);
 		Assert.True(rival.GetComponent<CarScript>().hasBall);
 		Engine.Frames(70);
 		mine.SendMessage("OnTriggerEnter", rival.FindChild("Colliders").GetChild(0).collider);
@@ -53,8 +42,8 @@ public class WeaponsTest {
 		Assert.True(rival.rigidbody.velocity.magnitude > 10);
 
 		Engine.Frames(70);
-		Catch(rival);
-		Press(KeyCode.LeftAlt);
+		Scenes.Catch(rival);
+		Scenes.Press(KeyCode.LeftAlt);
 		Missile missile = Object.FindObjectOfType<Missile>();
 		Assert.Equal(rival, missile.target);
 		Assert.Equal(1, inventory.missiles);
@@ -82,7 +71,7 @@ public class WeaponsTest {
 		Assert.NotNull(skittle.GetComponent<DestroyVacuumed>());
 		Assert.Equal(2f, car.successScore);
 
-		Catch(hero);
+		Scenes.Catch(hero);
 		Collider other = Scenes.Child(null, "Crate", typeof(Rigidbody), typeof(BoxCollider)).collider;
 		other.rigidbody.velocity = new Vector3(10, 0, 0);
 		hero.SendMessage("OnCollisionEnter", new Collision(other));
