@@ -13,7 +13,7 @@ public class AdIcon : MonoBehaviour
     /// <summary>
     /// Static, so all icons share one eight-minute gate.
     /// </summary>
-    private static DateTime nextIconShown = DateTime.Now;
+    private static DateTime nextIconShown = DateTime.MinValue;
     public string[] appNames;
     private string urlGo;
     private int rotator;

@@ -129,7 +129,6 @@ public class AdsTest : IDisposable {
 			Engine.Frame();
 		};
 		FieldInfo gate = Field(typeof(AdIcon), "nextIconShown");
-		gate.SetValue(null, DateTime.MinValue);
 
 		AdIcon first = icon();
 		Until(() => ad(first).activeSelf);
