@@ -173,8 +173,13 @@ public class AIControl : MonoBehaviour
 			// Mode is re-chosen after driving inputs are set, so a new mode takes effect next
 			// frame.
 			if(!carScript.hasBall && manager.isThereAvailableBall()){
-				mode = AIMode.CATCH;
-				target = manager.GetRandomBall();
+				// Ball chosen only on entering CATCH; a ball caught or gone is replaced by the
+				// CATCH branch above.
+				if(mode != AIMode.CATCH)
+				{
+					mode = AIMode.CATCH;
+					target = manager.GetRandomBall();
+				}
 			}
 			else if(!carScript.hasBall){
 				// Target chosen only on entering FOLLOW, so the chased player is kept until the

@@ -44,4 +44,25 @@ public class RivalTest {
 		Assert.Equal(0, car.throttle);
 		Assert.True(car.doHandBrake);
 	}
+
+	[Fact]
+	public void AChasingRivalKeepsItsBallUntilTheBallIsCaught () {
+		Manager manager = Scenes.Play("Data/Story", 2, 2);
+		Transform rival = manager.allPlayers[2], balls = GameObject.Find("Balls").transform;
+		CarScript car = rival.GetComponent<CarScript>();
+		balls.GetChild(0).position = rival.position - rival.right * 20;
+		balls.GetChild(1).position = rival.position + rival.right * 20;
+		Engine.Frames(2);
+		float side = Mathf.Sign(car.horizontal);
+		for (int i = 0; i < 60; i++) {
+			Engine.Frame();
+			Assert.Equal(side, Mathf.Sign(car.horizontal));
+		}
+
+		// Another car catches the chased ball; the rival takes the other one.
+		manager.allPlayers[0].FindChild("Basket").SendMessage("OnTriggerEnter", balls.GetChild(side < 0 ? 0 : 1).collider);
+		Engine.Frames(3);
+		Assert.Equal(1, balls.childCount);
+		Assert.Equal(-side, Mathf.Sign(car.horizontal));
+	}
 }
