@@ -60,8 +60,8 @@ public class RivalTest {
 		}
 
 		// Another car catches the chased ball; the rival takes the other one.
-		manager.allPlayers[0].FindChild("Basket").SendMessage("OnTriggerEnter", balls.GetChild(side < 0 ? 0 : 1).collider);
-		Engine.Frames(3);
+		Scenes.Catch(manager.allPlayers[0], side < 0 ? 0 : 1);
+		Engine.Frames(2);
 		Assert.Equal(1, balls.childCount);
 		Assert.Equal(-side, Mathf.Sign(car.horizontal));
 	}

@@ -46,9 +46,9 @@ public static class Scenes {
 		Input.SetKey(key, false);
 	}
 
-	/// <summary>The first ball entering a car's basket trigger, then a frame.</summary>
-	public static void Catch (Transform car) {
-		car.FindChild("Basket").SendMessage("OnTriggerEnter", GameObject.Find("Balls").transform.GetChild(0).collider);
+	/// <summary>A ball, the first unless another is named, entering a car's basket trigger, then a frame.</summary>
+	public static void Catch (Transform car, int ball = 0) {
+		car.FindChild("Basket").SendMessage("OnTriggerEnter", GameObject.Find("Balls").transform.GetChild(ball).collider);
 		Engine.Frame();
 	}
 
