@@ -50,7 +50,7 @@ public class Basket : MonoBehaviour
 					t.parent.parent.SendMessage("CatchTheBall");
 					// Tag cleared before destroying so other checks stop treating it as a ball
 					// this frame.
-					col.tag = string.Empty;
+					col.tag = "Untagged";
 					Destroy(col.gameObject);
 					mat.SetColor("_TintColor", Color.red);
 					AudioSource audio = GetComponent<AudioSource>();

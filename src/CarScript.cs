@@ -669,7 +669,7 @@ public class CarScript : MonoBehaviour {
 	            col.transform.LookAt(t.position);
 	            ped.localRotation = Quaternion.Euler(0, col.transform.localEulerAngles.y, 0);
 	            // Clearing the tag stops the same pedestrian from scoring again.
-	            col.tag = string.Empty;
+	            col.tag = "Untagged";
 
 	            ped.animation.Play("PedestrianDie", PlayMode.StopAll);
 

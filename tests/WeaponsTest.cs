@@ -84,4 +84,16 @@ public class WeaponsTest {
 		Engine.Frame();
 		Assert.Equal(manager.ballZeroPos.position, hero.position);
 	}
+
+	[Fact]
+	public void APedestrianHitCountsOnce () {
+		manager = Scenes.Play("Data/Story", 2, 1);
+		Transform hero = manager.allPlayers[0];
+		Engine.Frames(130);
+		Collider body = GameObject.Find("Pedesterians").transform.GetChild(0).FindChild("Body").collider;
+		hero.SendMessage("OnTriggerEnter", body);
+		hero.SendMessage("OnTriggerEnter", body);
+		Assert.Equal(1, hero.GetComponent<Inventory>().hits);
+		Assert.Equal(5f, hero.GetComponent<CarScript>().successScore);
+	}
 }

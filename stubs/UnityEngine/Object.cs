@@ -58,7 +58,12 @@ namespace UnityEngine {
 		internal readonly List<Component> components = new List<Component>();
 		internal bool keep, asset;
 		bool active = true;
-		public string tag = "Untagged";
+		string tagName = "Untagged";
+		// The engine refuses a tag its tag list does not hold, and an empty one never is.
+		public string tag {
+			get { return tagName; }
+			set { if (string.IsNullOrEmpty(value)) throw new ArgumentException("Tag: " + value + " is not defined."); tagName = value; }
+		}
 		public int layer;
 
 		public GameObject () : this("New Game Object") { }
