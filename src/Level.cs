@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 using System;
 
 public class CompetitorInfo {
@@ -148,8 +149,7 @@ public class Level {
 			}
 			
 			newLevel.groupId=int.Parse(levelNode.ParentNode.Attributes["id"].InnerText);
-			// Parsed as an integer, so a fractional delay fails to parse.
-			newLevel.shootDelay=int.Parse(levelNode.SelectSingleNode("shootdelay").InnerText);
+			newLevel.shootDelay=float.Parse(levelNode.SelectSingleNode("shootdelay").InnerText,CultureInfo.InvariantCulture);
 			newLevel.golds=int.Parse(levelNode.Attributes["golds"].Value);
 			newLevel.levelName=levelNode.Attributes["name"].Value;
 			newLevel.levelInfo=levelNode.Attributes["info"].Value;
@@ -234,7 +234,7 @@ public class Level {
 				while(cnt<skittlesNode.ChildNodes.Count) {
 					string [] val=skittlesNode.ChildNodes[cnt].InnerText.Split(',');
 					// Positions are "x,y,z" with z shifted by -7.6 into scene space.
-					newLevel.skittles[cnt]=new Vector3(float.Parse(val[0]),float.Parse(val[1]),float.Parse(val[2])-7.6f);
+					newLevel.skittles[cnt]=new Vector3(float.Parse(val[0],CultureInfo.InvariantCulture),float.Parse(val[1],CultureInfo.InvariantCulture),float.Parse(val[2],CultureInfo.InvariantCulture)-7.6f);
 					cnt++;
 				}
 			}
@@ -246,7 +246,7 @@ public class Level {
 				int cnt=0;
 				while(cnt<pedesNode.ChildNodes.Count) {
 					string [] val=pedesNode.ChildNodes[cnt].InnerText.Split(',');
-					newLevel.pedestrians[cnt]=new Vector3(float.Parse(val[0]),float.Parse(val[1]),float.Parse(val[2])-7.6f);
+					newLevel.pedestrians[cnt]=new Vector3(float.Parse(val[0],CultureInfo.InvariantCulture),float.Parse(val[1],CultureInfo.InvariantCulture),float.Parse(val[2],CultureInfo.InvariantCulture)-7.6f);
 					cnt++;
 				}
 			}

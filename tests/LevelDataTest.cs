@@ -1,5 +1,7 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -45,5 +47,16 @@ public class LevelDataTest {
 
 		Level.GetLevelWeights(receiver, "Data/Arcade", 1, 1);
 		Assert.Equal(new ArrayList { 0, 0, 1, 2, 2, 3 }, receiver.list);
+	}
+
+	[Fact]
+	public void FractionsLoadUnderACommaDecimalCulture () {
+		File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Data", "Fractions.xml"),
+			"<story mode=\"STORY\"><group name=\"G\" id=\"1\"><level golds=\"1\" name=\"F\" info=\"1\" description=\"D\">"
+			+ "<shootdelay>2.5</shootdelay><duration>60</duration><balls>1</balls><target></target>"
+			+ "<skittles><skittle>1.5,0,0.25</skittle></skittles></level></group></story>");
+		Scenes.WithCommaDecimals(() => Level.LoadLevel(receiver, "Data/Fractions", 1, 1, 1));
+		Assert.Equal(2.5f, receiver.level.shootDelay);
+		Assert.Equal(new Vector3(1.5f, 0, 0.25f - 7.6f), receiver.level.skittles[0]);
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 
@@ -37,6 +38,17 @@ public static class Scenes {
 		Level.LoadLevel(receiver, data, 1, group, level);
 		UnityEngine.Object.Destroy(receiver.gameObject);
 		return receiver.level;
+	}
+
+	/// <summary>Runs a step under a culture that writes decimals with a comma, as some devices do.</summary>
+	public static void WithCommaDecimals (Action step) {
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		comma.NumberFormat.NumberDecimalSeparator = ",";
+		comma.NumberFormat.NumberGroupSeparator = ".";
+		CultureInfo.CurrentCulture = comma;
+		try { step(); }
+		finally { CultureInfo.CurrentCulture = culture; }
 	}
 
 	/// <summary>A key held for one frame.</summary>
