@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.Xml;
+using System.Globalization;
 
 public class Profile : MonoBehaviour {
 
@@ -50,7 +51,7 @@ public class Profile : MonoBehaviour {
 			h["power"] = int.Parse(node.SelectSingleNode("power").InnerText);
 			h["weight"] = int.Parse(node.SelectSingleNode("weight").InnerText);
 			h["trans"] = node.SelectSingleNode("trans").InnerText;
-			h["vacuum"]= float.Parse(node.SelectSingleNode("vacuum").InnerText);
+			h["vacuum"]= float.Parse(node.SelectSingleNode("vacuum").InnerText, CultureInfo.InvariantCulture);
 			h["price"] = int.Parse(node.SelectSingleNode("price").InnerText);
 
 			// new: place it into the array we created earlier

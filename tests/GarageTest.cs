@@ -67,6 +67,12 @@ public class GarageTest {
 	}
 
 	[Fact]
+	public void StatsReadTheSameUnderACommaDecimalCulture () {
+		Scenes.WithCommaDecimals(() => Open(16));
+		Assert.Equal("Vacuum Range: 6,8 m", Text("CarInfo/Vacuum"));
+	}
+
+	[Fact]
 	public void BuyingWithoutEnoughCreditsOpensTheUnpaidStore () {
 		Open(16);
 		Camera.main.SendMessage("Clicked", "buy");
