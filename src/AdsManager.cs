@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 
 /// <summary>
 /// Reads advertising settings from the server, falling back to the last cached copy, and drives the
@@ -92,12 +93,12 @@ public class AdsManager
 					att = dox.DocumentElement.Attributes["InterstitialDelay"];
 					if(att != null)
 					{
-						interstitialDelay = float.Parse(att.Value);
+						interstitialDelay = float.Parse(att.Value, CultureInfo.InvariantCulture);
 					}
 					att = dox.DocumentElement.Attributes["InterstitialSpan"];
 					if(att != null)
 					{
-						interstitialSpan = float.Parse(att.Value);
+						interstitialSpan = float.Parse(att.Value, CultureInfo.InvariantCulture);
 					}
 					for (int i = 0; i < dox.DocumentElement.ChildNodes.Count; i++)
 					{

@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 /// <summary>
 /// Driving, ball handling, hazards and scoring for one car; car stats come from the Cars data file,
@@ -248,7 +249,7 @@ public class CarScript : MonoBehaviour {
 		}
 		
 		// Listed vacuum 6.8 gives a radius of 4; results are kept within 2 to 8.
-		vacuum = Mathf.Clamp(float.Parse(node.SelectSingleNode("vacuum").InnerText)/1.7f, 2f, 8f);
+		vacuum = Mathf.Clamp(float.Parse(node.SelectSingleNode("vacuum").InnerText, CultureInfo.InvariantCulture)/1.7f, 2f, 8f);
 	}
 	
 	public void HandBrake(bool brake){

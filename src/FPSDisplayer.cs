@@ -28,9 +28,9 @@ public class FPSDisplayer : MonoBehaviour
     
     void Update(){	
 			timeleft -= Time.deltaTime;
-			// Sums the speed for each frame, scaled by timeScale, so a paused game (timeScale 0)
-			// reads as 0 FPS.
-			accum += Time.timeScale/ Time.deltaTime;
+			// Sums the speed for each frame, scaled by timeScale, so a paused game (timeScale 0,
+			// no frame time) reads as 0 FPS.
+			accum += Time.deltaTime > 0 ? Time.timeScale/ Time.deltaTime : 0;
 			++frames;
 				
 			// Interval ended - update GUI text and start new interval

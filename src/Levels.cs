@@ -61,7 +61,7 @@ public class Levels : MonoBehaviour {
 						// GetLevels takes a zero-based group, while LoadNewLevel adds 1.
 						Level.GetLevels(this,"Data/Story",packNo,groupNo);
 						GameObject.Find("Levels").transform.FindChild("Container").GetComponent<Animator>().SetTrigger("in");
-					} else {
+					} else if (Statics.soundfx) {
 						rejectSound.Play();
 					}
 				}

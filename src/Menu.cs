@@ -23,11 +23,13 @@ public class Menu : MonoBehaviour
         Statics.soundfx = PlayerPrefs.GetInt("SoundFx", 1) == 1;
 
         // A second "Music" object appears when the menu is re-entered, because the first survives
-        // scene loads; the new one is destroyed and the surviving one is adopted.
+        // scene loads; the new one is destroyed and the surviving one is adopted. Destroy waits
+        // for the frame's end, so the new one is still found and is passed over.
         if (GameObject.FindGameObjectsWithTag("Music").Length > 1)
         {
+            GameObject doomed = music;
             Destroy(music);
-            music = GameObject.FindGameObjectsWithTag("Music")[0];
+            music = System.Array.Find(GameObject.FindGameObjectsWithTag("Music"), m => m != doomed);
         }
         else
         {
@@ -37,7 +39,7 @@ public class Menu : MonoBehaviour
         }
         // Volume is reset on every menu start, so a lower volume set elsewhere on the surviving
         // music object does not carry over.
-        AudioSource audio = GameObject.Find("Music").GetComponent<AudioSource>();
+        AudioSource audio = music.GetComponent<AudioSource>();
         audio.volume = 1.0f;
 
         ArrangeScreen();
