@@ -158,7 +158,7 @@ public class PlayerControl : MonoBehaviour
                                     // Takes the shorter way round at the ±180 wrap, e.g. a change
                                     // from 170 to -170 counts as +20, not -340.
                                     if (360 - Mathf.Abs(offset) < Mathf.Abs(offset))
-                                        offset = (360 - Mathf.Abs(offset)) * Mathf.Sign(offset);
+                                        offset = (360 - Mathf.Abs(offset)) * -Mathf.Sign(offset);
                                     lastSteerAngle = angle;
                                     steerAngle = Mathf.Clamp(steerAngle + offset, -90, 90);
                                 }

@@ -13,10 +13,10 @@ public class DrivingTest {
 		car = manager.allPlayers[0].GetComponent<CarScript>();
 	}
 
-	// Where the GUI camera shows a control, in screen pixels.
-	Touch TouchOn (Transform control, TouchPhase phase) {
+	// Where the GUI camera shows a control, or a point x, y off its centre, in screen pixels.
+	Touch TouchOn (Transform control, TouchPhase phase, float x = 0, float y = 0) {
 		Camera gui = manager.guiCam;
-		Vector3 d = control.position - gui.transform.position;
+		Vector3 d = control.position + new Vector3(x, y, 0) - gui.transform.position;
 		return new Touch(new Vector2((d.x / (gui.orthographicSize * gui.aspect) + 1) / 2 * Screen.width,
 			(d.y / gui.orthographicSize + 1) / 2 * Screen.height), phase);
 	}
@@ -79,5 +79,20 @@ public class DrivingTest {
 		car.rigidbody.velocity = new Vector3(0, 0, 100);
 		Engine.Frame();
 		Assert.Equal(car.maxSpeed * 0.9f, car.rigidbody.velocity.magnitude, 3);
+	}
+
+	[Fact]
+	public void TheWheelKeepsItsTurnAcrossTheBottom () {
+		PlayerPrefs.SetInt("ControlMethod", (int)PlayerControl.ControlMode.STEERING);
+		Drive(1);
+		Input.SetTouches(TouchOn(manager.steer, TouchPhase.Began, 0.05f, 0.3f));
+		Engine.Frame();
+		Assert.InRange(car.horizontal, 0.5f, 0.8f);
+		Input.SetTouches(TouchOn(manager.steer, TouchPhase.Moved, 0.2f, -0.3f));
+		Engine.Frame();
+		Assert.Equal(1, car.horizontal);
+		Input.SetTouches(TouchOn(manager.steer, TouchPhase.Moved, -0.2f, -0.3f));
+		Engine.Frame();
+		Assert.Equal(1, car.horizontal);
 	}
 }
