@@ -137,7 +137,7 @@ public class Manager : MonoBehaviour
 			autoThrottle = PlayerPrefs.GetInt("Auto", 0) == 1;
             showSlowMotions = PlayerPrefs.GetInt("SlowMotion", 1) == 1;
 
-            controlMode = (PlayerControl.ControlMode)PlayerPrefs.GetInt("ControlMethod", 1);
+            controlMode = (PlayerControl.ControlMode)PlayerPrefs.GetInt("ControlMethod", (int)PlayerControl.ControlMode.BUTTONS);
             cameraMode = (CameraModes)PlayerPrefs.GetInt("CameraMode", 0);
 
             SetLevelData(false);
@@ -192,8 +192,8 @@ public class Manager : MonoBehaviour
                  // With more than one ball, balls are spread evenly on a circle around
                  // ballZeroPos. Vector3.one*4 is rotated, giving about 5.66 units horizontally and
                  // a lift of 4. All balls start inactive until ReleaseBalls.
-                 GameObject ballJnstance = CreateBall(ballZeroPos.position + Quaternion.Euler(0, k * 360f / currentLevel.ballCount, 0) * Vector3.one * 4f);
-                 ballJnstance.SetActive(false);
+                 GameObject ballInstance = CreateBall(ballZeroPos.position + Quaternion.Euler(0, k * 360f / currentLevel.ballCount, 0) * Vector3.one * 4f);
+                 ballInstance.SetActive(false);
              }
          }
     }
@@ -340,7 +340,6 @@ public class Manager : MonoBehaviour
         }
 
         UI.FindChild("Popup").FindChild("Objective").GetComponent<TextMesh>().text = currentLevel.description;
-        UI.FindChild("Popup").FindChild("Objective").GetComponent<TextMesh>().text = currentLevel.description;
 
         shootDelay = currentLevel.shootDelay;
 
@@ -375,7 +374,7 @@ public class Manager : MonoBehaviour
                 }
             }
 
-            you = (GameObject)Instantiate((GameObject)Resources.Load("CARS/Car" + yourCarIndex), slots[0].position, slots[0].rotation);
+            you = (GameObject)Instantiate(Resources.Load("CARS/Car" + yourCarIndex), slots[0].position, slots[0].rotation);
             you.transform.parent = GameObject.Find("Cars").transform;
             you.transform.FindChild("Basket").GetComponent<SphereCollider>().radius = 3.5f;
 
@@ -393,9 +392,8 @@ public class Manager : MonoBehaviour
             control.autoThrottle = autoThrottle;
             control.controlMode = controlMode;
 
-            CarScript motorSpd = you.GetComponent<CarScript>();
-            motorSpd.manager = this;
-            motorSpd.motorSound.enabled = true;
+            carScript.manager = this;
+            carScript.motorSound.enabled = true;
             Inventory myInventory = you.GetComponent<Inventory>();
             myInventory.carName = "Your Car";
             you.name = "Your Car";
@@ -410,7 +408,6 @@ public class Manager : MonoBehaviour
             // car and every shadow not belonging to the hero. The rivals for the new objective are
             // created below.
             you = allPlayers[0].gameObject;
-            Inventory myInventory = you.GetComponent<Inventory>();
 
             you.SendMessage("ResetBasket");
 
@@ -463,25 +460,25 @@ public class Manager : MonoBehaviour
 
                 // Rivals created mid-match start 8 units up so they drop in instead of spawning
                 // inside cars already on the field.
-                GameObject enemy = (GameObject)Instantiate((GameObject)Resources.Load("CARS/Car" + comp.index), slots[cnt].position + (isObjective ? 8f : 0) * Vector3.up, slots[cnt].rotation);
+                GameObject enemy = (GameObject)Instantiate(Resources.Load("CARS/Car" + comp.index), slots[cnt].position + (isObjective ? 8f : 0) * Vector3.up, slots[cnt].rotation);
                 enemy.transform.parent = GameObject.Find("Cars").transform;
 
                 allPlayers[cnt] = enemy.transform;
 
-                CarScript display = enemy.GetComponent<CarScript>();
-                display.manager = this;
-                display.maxSpeed = comp.maxSpeed;
+                CarScript enemyScript = enemy.GetComponent<CarScript>();
+                enemyScript.manager = this;
+                enemyScript.maxSpeed = comp.maxSpeed;
 
-                yourInventory = enemy.GetComponent<Inventory>();
-                yourInventory.groupNo = comp.group;
-                yourInventory.carNo = comp.index - 1;
-                yourInventory.mines = currentLevel.mines;
-                yourInventory.missiles = currentLevel.missiles;
+                Inventory enemyInventory = enemy.GetComponent<Inventory>();
+                enemyInventory.groupNo = comp.group;
+                enemyInventory.carNo = comp.index - 1;
+                enemyInventory.mines = currentLevel.mines;
+                enemyInventory.missiles = currentLevel.missiles;
 
                 if (comp.name != null)
                 {
-                    yourInventory.carName = comp.name;
-                    display.nickName = comp.name;
+                    enemyInventory.carName = comp.name;
+                    enemyScript.nickName = comp.name;
                 }
 
                 enemy.AddComponent<AIControl>();
@@ -603,8 +600,7 @@ public class Manager : MonoBehaviour
 
     public GameObject CreateBall(Vector3 position)
     {
-        GameObject ball = null;
-        ball = (GameObject)Instantiate(ballPrefab, position, Quaternion.identity);
+        GameObject ball = (GameObject)Instantiate(ballPrefab, position, Quaternion.identity);
         ball.transform.parent = balls;
 
         SetNewCurrentBall();
@@ -645,7 +641,7 @@ public class Manager : MonoBehaviour
         Time.timeScale = Mathf.Lerp(Time.timeScale, toTimeScale * pauseScale, 0.1f);
         // adjToAspect is 0 at 16:9 and positive on narrower screens. Example: 4:3 gives (1.778 -
         // 1.333) * 10 ≈ 4.4, which pushes the camera back.
-        float adjToAspect = (16 / 9f - ((float)Screen.width / (float)Screen.height)) * 10f;
+        float adjToAspect = (16 / 9f - ((float)Screen.width / Screen.height)) * 10f;
 
         // Camera settings only update once the time scale has settled near its target, so they are
         // not changed during the slow-motion blend.
@@ -848,7 +844,7 @@ public class Manager : MonoBehaviour
             int time = Mathf.Max(0, gameTime - (int)(Time.time - gameStarted));
             int objectiveRemTime = Mathf.Max(0, objectiveTime - (int)(Time.time - objectiveStarted));
 
-            timeText.text = string.Format("{0:D2}:{1:D2}", time / 60, (int)time % 60);
+            timeText.text = string.Format("{0:D2}:{1:D2}", time / 60, time % 60);
             objTimeText.text = objectiveRemTime.ToString() + " sec.";
 
             // Completion is checked here only when a clock is at zero. Otherwise it happens
@@ -871,9 +867,9 @@ public class Manager : MonoBehaviour
 
             Hashtable returnTable = new Hashtable();
 
-            int fderScore = me.score;
+            int heroScore = me.score;
             int compScore = 0;
-            int fderTotal = 0;
+            int heroTotal = 0;
             int compTotal = 0;
             for (int i = 0; i < allPlayers.Length; i++)
             {
@@ -881,21 +877,21 @@ public class Manager : MonoBehaviour
 
                 int compSpecific = 0;
                 // returnTable is created fresh on each call, so this lookup always finds nothing
-                // and specifiScore equals comp.score.
+                // and specificScore equals comp.score.
                 if (returnTable[i.ToString()] != null)
                 {
                     compSpecific = (int)returnTable[i.ToString()];
                 }
-                int specifiScore = compSpecific + comp.score;
-                returnTable[i.ToString()] = specifiScore;
+                int specificScore = compSpecific + comp.score;
+                returnTable[i.ToString()] = specificScore;
 
                 if (comp.groupNo == me.groupNo)
                 {
-                    fderTotal += specifiScore;
+                    heroTotal += specificScore;
                 }
                 else
                 {
-                    compTotal += specifiScore;
+                    compTotal += specificScore;
                     // For single-score targets compScore is the best score of any car outside the
                     // hero's group, while compTotal sums that group.
                     compScore = Mathf.Max(comp.score, compScore);
@@ -909,14 +905,14 @@ public class Manager : MonoBehaviour
                 TargetInfo target = currentLevel.targets[i];
                 if (target.type == TargetInfo.GameTargets.TEAM)
                 {
-                    fderScore = fderTotal;
+                    heroScore = heroTotal;
                     compScore = compTotal;
                 }
             }
 
-            bool fderReached = true;
+            bool heroReached = true;
             bool compReached = false;
-            // fderReached starts true and is only narrowed with &=, so a level with no player-side
+            // heroReached starts true and is only narrowed with &=, so a level with no player-side
             // targets counts as won on the first check. compReached starts false and is widened
             // with |=.
             for (int i = 0; i < currentLevel.targets.Length; i++)
@@ -927,18 +923,18 @@ public class Manager : MonoBehaviour
                 switch (target.type)
                 {
                     case TargetInfo.GameTargets.SCORE:
-                        fderReached &= fderScore >= target.target;
+                        heroReached &= heroScore >= target.target;
                         compReached |= compScore >= target.target;
                         break;
                     case TargetInfo.GameTargets.DIFF:
-                        fderReached &= fderScore - compScore >= target.target;
-                        compReached |= compScore - fderScore >= target.target;
+                        heroReached &= heroScore - compScore >= target.target;
+                        compReached |= compScore - heroScore >= target.target;
                         break;
                     case TargetInfo.GameTargets.COMPDIFF:
-                        compReached |= compScore - fderScore >= target.target;
+                        compReached |= compScore - heroScore >= target.target;
                         break;
                     case TargetInfo.GameTargets.TIME:
-                        fderReached &= objTimeOver;
+                        heroReached &= objTimeOver;
                         // compReached starts false and is only raised with |=. The &= here only
                         // clears it when it was already set and the objective time is still
                         // running.
@@ -953,7 +949,7 @@ public class Manager : MonoBehaviour
                         }
                         else
                         {
-                            fderReached &= me.hits >= Mathf.Abs(target.target);
+                            heroReached &= me.hits >= Mathf.Abs(target.target);
                             // A negative HIT target requires |target| hits. The level fails once
                             // fewer pedestrians remain than the hits still needed.
                             compReached |= GameObject.Find("Pedesterians").transform.childCount < Mathf.Abs(target.target) - me.hits;
@@ -966,7 +962,7 @@ public class Manager : MonoBehaviour
                         }
                         else
                         {
-                            fderReached &= me.drops >= Mathf.Abs(target.target);
+                            heroReached &= me.drops >= Mathf.Abs(target.target);
                             // This follows the HIT rule: negative means reach |target| drops, and
                             // it fails when too few skittles remain.
                             compReached |= GameObject.Find("Skittles").transform.childCount < Mathf.Abs(target.target) - me.drops;
@@ -980,7 +976,7 @@ public class Manager : MonoBehaviour
                     case TargetInfo.GameTargets.MAX:
                         // MAX wins only when a clock runs out with the rival score at or below the
                         // limit, and fails as soon as the rival passes it.
-                        fderReached &= compScore <= target.target && (timeOver || objTimeOver);
+                        heroReached &= compScore <= target.target && (timeOver || objTimeOver);
                         compReached |= compScore > target.target;
                         break;
                 }
@@ -998,7 +994,7 @@ public class Manager : MonoBehaviour
                 }
                 else
                 {
-                    if (fderReached)
+                    if (heroReached)
                     {
                         if (!loadingObjective)
                         {
@@ -1030,7 +1026,7 @@ public class Manager : MonoBehaviour
             }
             else
             {
-                if (fderReached)
+                if (heroReached)
                 {
                     gameOver = true;
                     StartCoroutine(GameOver(true));
@@ -1316,13 +1312,13 @@ public class Manager : MonoBehaviour
 
     public void CreateCounter(Vector3 position, string counter, Color color)
     {
-        Transform counteer = ((GameObject)Instantiate(counterPrefab, position, Quaternion.identity)).transform;
+        Transform counterTransform = ((GameObject)Instantiate(counterPrefab, position, Quaternion.identity)).transform;
         Vector3 diff = position - gameCam.transform.position;
         diff.y = 0;
-        counteer.forward = diff;
+        counterTransform.forward = diff;
 
-        counteer.GetComponent<RaiseFadeText>().text = counter;
-        counteer.GetComponent<RaiseFadeText>().color = color;
+        counterTransform.GetComponent<RaiseFadeText>().text = counter;
+        counterTransform.GetComponent<RaiseFadeText>().color = color;
     }
 
     public bool IsPlayerHavingBall(Transform t)
@@ -1353,9 +1349,7 @@ public class Manager : MonoBehaviour
 
     public bool IsAnyoneHasBall(Transform t)
     {
-        bool including = false;
-
-        including = whoHasTheBall.Contains(t);
+        bool including = whoHasTheBall.Contains(t);
         // This is true when someone other than t holds a ball.
         return (!including && whoHasTheBall.Count > 0) || whoHasTheBall.Count > 1;
     }
