@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using System.Collections.Generic;
 using System.Xml;
 using System.Globalization;
 
@@ -92,8 +91,6 @@ public class CarScript : MonoBehaviour {
 	public float lastBallCatch;
 	
     bool nameDestroyed;
-    
-    static Dictionary<string, int> p;
 
 	void Start () {
 		CarSetup();
@@ -227,9 +224,9 @@ public class CarScript : MonoBehaviour {
 	}
 	
 	void SetCarData(){
-		TextAsset tex = Resources.Load<TextAsset>("Data/Cars");
+		TextAsset carsData = Resources.Load<TextAsset>("Data/Cars");
 		XmlDocument xml = new XmlDocument();
-		xml.LoadXml(tex.ToString());
+		xml.LoadXml(carsData.ToString());
 		XmlNode node = xml.DocumentElement.ChildNodes[inventory.carNo];
 		// Data speed is divided by 5 and capped by the Inspector maxSpeed, then kept within 10 to
 		// 45; speed 200 with maxSpeed 30 gives 30, speed 100 gives 20.

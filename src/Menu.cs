@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Collections.Generic;
 
 /// <summary>
 /// Main menu screen: keeps the menu music alive across scenes, stores option toggles in PlayerPrefs
@@ -10,7 +9,6 @@ public class Menu : MonoBehaviour
     public Transform mainCam;
     public GameObject music;
     public AudioSource wooshSound;
-    static Dictionary<string, int> v;
 
     Vector3 toPos = new Vector3(0, 0, -3);
     Vector3 camSpeed = Vector3.zero;
@@ -119,12 +117,12 @@ public class Menu : MonoBehaviour
         case "options":
             // The ratio is the short side over the long side, so it is always at most 1, e.g.
             // 1080x1920 gives 0.5625 and an x of about 5.9.
-            float ratio = Mathf.Min((float)Screen.width / (float)Screen.height, (float)Screen.height / (float)Screen.width);
+            float ratio = Mathf.Min((float)Screen.width / Screen.height, (float)Screen.height / Screen.width);
             toPos = new Vector3(ratio * 10.5f, 0, -3);
             if (Statics.soundfx) wooshSound.Play();
             break;
         case "home":
-            toPos = new Vector4(0, 0, -3, 0);
+            toPos = new Vector3(0, 0, -3);
             if (Statics.soundfx) wooshSound.Play();
             break;
         case "sound":
@@ -220,7 +218,7 @@ public class Menu : MonoBehaviour
     /// </summary>
     void ArrangeScreen()
     {
-        float ratio = Mathf.Min((float)Screen.width / (float)Screen.height, (float)Screen.height / (float)Screen.width);
+        float ratio = Mathf.Min((float)Screen.width / Screen.height, (float)Screen.height / Screen.width);
         float add = ratio - 0.5625f;
         GameObject.Find("LogoBig").transform.Translate(add * 5, add * 5, 0);
         GameObject.Find("SettingsIcon").transform.Translate(add * 5, 0, 0);
@@ -241,8 +239,7 @@ public class Menu : MonoBehaviour
     }
 
     /// <summary>
-    /// ControlMode values are KEYBOARD=0, BUTTONS=1, STEERING=2, TILT=3, so the child checked for 1
-    /// to 3 marks the selected mode.
+    /// The first child of the selected mode's icon marks it as selected.
     /// </summary>
     void UpdateControlMethods()
     {
@@ -251,8 +248,8 @@ public class Menu : MonoBehaviour
         GameObject.Find("Buttons").renderer.material.mainTextureOffset = new Vector2(pos, 0.666666f);
         GameObject.Find("Steering").renderer.material.mainTextureOffset = new Vector2(pos, 0.333333f);
         GameObject.Find("Tilt").renderer.material.mainTextureOffset = new Vector2(pos, 0);
-        GameObject.Find("Buttons").transform.GetChild(0).gameObject.SetActive(selected == 1);
-        GameObject.Find("Steering").transform.GetChild(0).gameObject.SetActive(selected == 2);
-        GameObject.Find("Tilt").transform.GetChild(0).gameObject.SetActive(selected == 3);
+        GameObject.Find("Buttons").transform.GetChild(0).gameObject.SetActive(selected == (int)PlayerControl.ControlMode.BUTTONS);
+        GameObject.Find("Steering").transform.GetChild(0).gameObject.SetActive(selected == (int)PlayerControl.ControlMode.STEERING);
+        GameObject.Find("Tilt").transform.GetChild(0).gameObject.SetActive(selected == (int)PlayerControl.ControlMode.TILT);
     }
 }

@@ -19,12 +19,6 @@ namespace UnityEngine {
 		public override string ToString () { return string.Format("({0:F1}, {1:F1})", x, y); }
 	}
 
-	public struct Vector4 {
-		public float x, y, z, w;
-		public Vector4 (float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-		public static implicit operator Vector3 (Vector4 v) { return new Vector3(v.x, v.y, v.z); }
-	}
-
 	public struct Vector3 {
 		public float x, y, z;
 		public Vector3 (float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
