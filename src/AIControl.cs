@@ -198,11 +198,11 @@ public class AIControl : MonoBehaviour
 			}
 			else if(mode != AIMode.SHOOT){
 				mode = AIMode.SHOOT;
-				Transform accesibleBasket = Manager.me.GetAccesibleShootingPoint();
-				Vector3 accesARea = accesibleBasket.lossyScale/2;
+				Transform shootingArea = Manager.me.GetAccesibleShootingPoint();
+				Vector3 halfSize = shootingArea.lossyScale/2;
 				// Random point inside the shooting area, taken as half its scale on x and z around
 				// its centre.
-				targetPoint = accesibleBasket.position+new Vector3(Random.Range(-accesARea.x, accesARea.x), 0, Random.Range(-accesARea.z, accesARea.z));
+				targetPoint = shootingArea.position+new Vector3(Random.Range(-halfSize.x, halfSize.x), 0, Random.Range(-halfSize.z, halfSize.z));
 			}
 			
 			if(carScript.inventory.mines>0 && manager.IsPlayerHavingBall(t) && Time.time>carScript.lastBallCatch+3f){

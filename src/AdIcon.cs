@@ -87,10 +87,9 @@ public class AdIcon : MonoBehaviour
                     // Missing attributes throw here and stop the coroutine.
                     string icon = dox.DocumentElement.Attributes["icon"].Value;
                     string name = dox.DocumentElement.Attributes["name"].Value;
-                    string url = string.Empty;
                     PlayerPrefs.SetString("IconAdText_" + appName, name);
 
-                    url = dox.DocumentElement.Attributes["android_url"].Value;
+                    string url = dox.DocumentElement.Attributes["android_url"].Value;
 					
                     urlGo = url;
                     PlayerPrefs.SetString("IconAdUrl_" + appName, url);
@@ -108,7 +107,6 @@ public class AdIcon : MonoBehaviour
 							tex.LoadImage(bytes);
                             tex.Apply();
                             transform.FindChild("Ad").renderer.material.mainTexture = tex;
-                            tex = null;
                             transform.FindChild("Ad").gameObject.SetActive(true);
 							// Icon bytes saved only after loading into the texture succeeded.
 							File.WriteAllBytes(fileName, bytes);

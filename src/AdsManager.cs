@@ -39,8 +39,7 @@ public class AdsManager
 
 	private static IEnumerator DownloadConfig()
 	{
-		string platform = string.Empty;
-		platform = "android";
+		string platform = "android";
 		string appName = "driftbasketball";
 		WWW www = new WWW("http://ads.example/adconfig.aspx?app=" + appName + "&platform=" + platform);
 		yield return www;
@@ -81,7 +80,7 @@ public class AdsManager
 					att = dox.DocumentElement.Attributes[i];
 					// Every root attribute becomes a feature flag; any value other than "true"
 					// reads false.
-					adParams[att.Name] = (att.Value.ToLower()=="true")?true:false;
+					adParams[att.Name] = att.Value.ToLower()=="true";
 					// Enabled="false" skips all network setup, but the banner request below still
 					// runs.
 					if(att.Name.ToLower() == "enabled" && att.Value.ToLower()=="false")

@@ -174,7 +174,7 @@ public class Level {
 					TargetInfo ti=new TargetInfo();
 					if (trgt.Length>0) {
 						// Each target is "TYPE:number"; a missing number leaves the target at 0.
-						ti.type=(TargetInfo.GameTargets)Enum.Parse(typeof(TargetInfo.GameTargets),trgt[0]);;
+						ti.type=(TargetInfo.GameTargets)Enum.Parse(typeof(TargetInfo.GameTargets),trgt[0]);
 					}
 					if (trgt.Length>1) {
 						ti.target=int.Parse(trgt[1]);
@@ -269,7 +269,6 @@ public class Level {
 					cnt++;
 				}
 			}
-			docX=null;
 			
 			// If the receiver has no handler, the loaded level is silently dropped.
 			receiver.SendMessage("LevelLoaded",newLevel,SendMessageOptions.DontRequireReceiver);

@@ -174,7 +174,7 @@ public class Levels : MonoBehaviour {
 				}
 				float stars=PlayerPrefs.GetInt("Stars_"+packNo+"_"+(groupNo+1)+"_"+a,0);
 				// The texture offset steps by 0.1 for each star, starting at 0.6.
-				level.transform.FindChild("Stars").renderer.material.mainTextureOffset=new Vector2(0.6f+((float)stars*0.1f),0); 
+				level.transform.FindChild("Stars").renderer.material.mainTextureOffset=new Vector2(0.6f+(stars*0.1f),0); 
 			}
 		}
 

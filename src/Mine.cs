@@ -36,8 +36,6 @@ public class Mine : MonoBehaviour
 
     void OnTriggerEnter(Collider col)
     {
-        Transform root = col.transform.root;
-        var tag = root.tag;
         // Contacts in the first second are ignored so the mine does not go off on the car that
         // dropped it.
         if (Time.time > timeStarted + 1)

@@ -280,7 +280,7 @@ public class PlayerControl : MonoBehaviour
     /// </summary>
     public float Angle(Vector3 a, Vector3 b)
     {
-        var tangle = Vector3.Angle(a, b);
-        return tangle * Mathf.Sign(Vector3.Cross(a, b).z);
+        var angle = Vector3.Angle(a, b);
+        return angle * Mathf.Sign(Vector3.Cross(a, b).z);
     }
 }

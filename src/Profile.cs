@@ -23,7 +23,7 @@ public class Profile : MonoBehaviour {
 	
 	void LoadXMLData ()
 	{
-		string docString = Resources.Load ("Data/Cars").ToString() as string;
+		string docString = Resources.Load ("Data/Cars").ToString();
 		
 		XmlDocument doc = new XmlDocument();
 		doc.LoadXml(docString);
@@ -55,7 +55,7 @@ public class Profile : MonoBehaviour {
 			h["price"] = int.Parse(node.SelectSingleNode("price").InnerText);
 
 			// new: place it into the array we created earlier
-			carInfo[value-1] = (Hashtable)h;
+			carInfo[value-1] = h;
 		}
 	}
 	
@@ -218,7 +218,7 @@ public class Profile : MonoBehaviour {
 
 	IEnumerator LockParticle ()
 	{
-		Destroy(Instantiate (magic, GameObject.Find ("Scene").transform.FindChild ("Lock").gameObject.transform.position + Vector3.down*0.5f + Vector3.back*2f, Quaternion.identity) as GameObject,2f);
+		Destroy(Instantiate (magic, GameObject.Find ("Scene").transform.FindChild ("Lock").position + Vector3.down*0.5f + Vector3.back*2f, Quaternion.identity) as GameObject,2f);
 		yield return new WaitForSeconds (0.1f);
 		GameObject.Find ("Scene").transform.FindChild ("Lock").gameObject.SetActive (false);
 	}
@@ -247,7 +247,7 @@ public class Profile : MonoBehaviour {
 	
 	void ArrangeScreen ()
 	{
-		float ratio = (float)Screen.width / (float)Screen.height - 0.5625f;
+		float ratio = (float)Screen.width / Screen.height - 0.5625f;
 		
 		Transform scene = GameObject.Find ("Scene").transform;
 		scene.FindChild ("Home").Translate (Vector3.left * ratio * 7f);
